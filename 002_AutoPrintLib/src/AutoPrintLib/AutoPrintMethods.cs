@@ -891,7 +891,7 @@ namespace Zennerel.AutoPrint.Library
 								printDoc.PrinterSettings.PrinterName = printer;
 								printDoc.PrinterSettings.Copies = copies;
 								printDoc.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
-								RectangleF area = printDoc.DefaultPageSettings.PrintableArea;
+								RectangleF area = PrintableArea(printDoc.DefaultPageSettings);
 								PaperSize paper = printDoc.DefaultPageSettings.PaperSize;
 								int top = (int)Math.Ceiling((double)area.Top);
 								int left = (int)Math.Ceiling((double)area.Left);
@@ -1121,7 +1121,7 @@ namespace Zennerel.AutoPrint.Library
 				{
 					startInfo.WindowStyle = ProcessWindowStyle.Hidden;
 					startInfo.WorkingDirectory = Assembly.GetEntryAssembly().Location;
-					startInfo.WorkingDirectory = startInfo.WorkingDirectory.Substring(0, startInfo.WorkingDirectory.LastIndexOf("\\"));
+					startInfo.WorkingDirectory = Path.GetDirectoryName(startInfo.WorkingDirectory);
 					startInfo.FileName = "AutoPrintUpdater.exe";
 					process.StartInfo = startInfo;
 					process.Start();
@@ -1263,7 +1263,7 @@ namespace Zennerel.AutoPrint.Library
 		{
 			e.Graphics.PageUnit = GraphicsUnit.Point;
 			TallComponents.PDF.Rasterizer.Page page = document.Pages[page_index++];
-			RectangleF area = e.PageSettings.PrintableArea;
+			RectangleF area = PrintableArea(e.PageSettings);
 			TallComponents.PDF.Rasterizer.Rectangle mediaBox = page.MediaBox;
 			if (mediaBox != null && mediaBox.Height != 0d && mediaBox.Width != 0d)
 			{
@@ -1282,6 +1282,17 @@ namespace Zennerel.AutoPrint.Library
 			}
 			page.Draw(e.Graphics);
 			e.HasMorePages = page_index < document.Pages.Count;
+		}
+
+		// Mono leaves PrintableArea empty: there the whole paper is printable.
+		private static RectangleF PrintableArea(PageSettings settings)
+		{
+			RectangleF area = settings.PrintableArea;
+			if (area.IsEmpty)
+			{
+				area = new RectangleF(0f, 0f, settings.PaperSize.Width, settings.PaperSize.Height);
+			}
+			return area;
 		}
 
 		private void printDocument_EndPrint(object sender, PrintEventArgs e)

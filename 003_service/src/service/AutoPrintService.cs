@@ -27,7 +27,7 @@ namespace Zennerel.AutoPrint.Service
 			apm = new AutoPrintMethods();
 
 			string AutoPrintDir = Assembly.GetEntryAssembly().Location;
-			AutoPrintDir = AutoPrintDir.Substring(0, AutoPrintDir.LastIndexOf("\\"));
+			AutoPrintDir = System.IO.Path.GetDirectoryName(AutoPrintDir);
 
 			RemotingConfiguration.Configure(System.IO.Path.Combine(AutoPrintDir, "AutoPrintService.exe.config"));    
 			AutoPrintMethodsRef = RemotingServices.Marshal(apm, "AutoPrintMethods");
