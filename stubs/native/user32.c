@@ -20,16 +20,21 @@ static Display *display(void)
 	return d;
 }
 
-static int has_wm_state(Display *d, Window w)
+/* The window's WM_STATE (NormalState, IconicState, ...), or -1 where the window manager gave it none. */
+static long wm_state(Display *d, Window w)
 {
 	Atom type;
 	int format;
 	unsigned long count, after;
 	unsigned char *data = NULL;
+	long state = -1;
 	XGetWindowProperty(d, w, XInternAtom(d, "WM_STATE", False), 0, 2, False, AnyPropertyType, &type, &format, &count, &after, &data);
-	if (data)
+	if (data) {
+		if (type != None && count > 0)
+			state = ((long *)data)[0];
 		XFree(data);
-	return type != None;
+	}
+	return state;
 }
 
 /* w or the first window below it that the window manager gave WM_STATE, or 0. */
@@ -37,7 +42,7 @@ static Window with_wm_state(Display *d, Window w)
 {
 	Window root, parent, *children = NULL, found = 0;
 	unsigned int count, i;
-	if (has_wm_state(d, w))
+	if (wm_state(d, w) >= 0)
 		return w;
 	if (XQueryTree(d, w, &root, &parent, &children, &count)) {
 		for (i = 0; i < count && !found; i++)
@@ -107,18 +112,7 @@ int GetWindowText(intptr_t hWnd, char *lpString, int nMaxCount)
 int IsIconic(intptr_t hWnd)
 {
 	Display *d = display();
-	Atom type;
-	int format, iconic = 0;
-	unsigned long count, after;
-	unsigned char *data = NULL;
-	if (!d)
-		return 0;
-	XGetWindowProperty(d, (Window)hWnd, XInternAtom(d, "WM_STATE", False), 0, 2, False, AnyPropertyType, &type, &format, &count, &after, &data);
-	if (data) {
-		iconic = count > 0 && ((long *)data)[0] == IconicState;
-		XFree(data);
-	}
-	return iconic;
+	return d && wm_state(d, (Window)hWnd) == IconicState;
 }
 
 int ShowWindowAsync(intptr_t hWnd, int nCmdShow)

@@ -123,8 +123,9 @@ namespace AutoPrint.Tests
 			string lockFile = Path.Combine(Path.GetTempPath(), "AutoPrintService.exe.lock");
 			if (File.Exists(lockFile))
 			{
-				string stat = "/proc/" + File.ReadAllText(lockFile).Trim() + "/stat";
-				Run("kill", "-TERM " + File.ReadAllText(lockFile).Trim(), null).WaitForExit();
+				string pid = File.ReadAllText(lockFile).Trim();
+				string stat = "/proc/" + pid + "/stat";
+				Run("kill", "-TERM " + pid, null).WaitForExit();
 				WaitFor(() => !File.Exists(stat) || File.ReadAllText(stat).Contains(") Z "), 30);
 				WaitFor(() => !File.Exists(lockFile), 2);
 				File.Delete(lockFile);
