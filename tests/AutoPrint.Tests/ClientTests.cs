@@ -19,14 +19,20 @@ namespace AutoPrint.Tests
 			return Installation.Run(runtime, "AutoPrintClient.exe", installation.Folder);
 		}
 
+		// Mono tells other processes apart by their runtime's file name: a runtime named after the client.
+		private string NamedRuntime()
+		{
+			string runtime = Path.Combine(installation.Folder, "AutoPrintClient");
+			Installation.Run("cp", "/usr/bin/mono-sgen " + runtime, null).WaitForExit();
+			return runtime;
+		}
+
 		[Fact]
 		public void OneClientRunsInTheTrayAndASecondStartBringsItsWindowForward()
 		{
 			installation.Reset("06:30 0 false 0\n");
 			installation.StartService();
-			// Mono tells other processes apart by their runtime's file name: a runtime named after the client.
-			string runtime = Path.Combine(installation.Folder, "AutoPrintClient");
-			Installation.Run("cp", "/usr/bin/mono-sgen " + runtime, null).WaitForExit();
+			string runtime = NamedRuntime();
 			try
 			{
 				StartClient(runtime);
@@ -40,6 +46,28 @@ namespace AutoPrint.Tests
 				Assert.True(Desktop.Shows("AutoPrint"));
 				Assert.Single(Desktop.Visible("AutoPrint"));
 				Assert.Single(Desktop.TrayIcons());
+			}
+			finally
+			{
+				Desktop.CloseClients();
+			}
+		}
+
+		[Fact]
+		public void CancelHidesTheWindowAndADoubleClickOnTheTrayIconShowsItAgain()
+		{
+			installation.Reset("06:30 0 false 0\n");
+			installation.StartService();
+			try
+			{
+				StartClient(NamedRuntime());
+				Assert.True(Desktop.Shows("06:30 AM"), "the window is loaded");
+				Desktop.Click("Cancel");
+				Assert.True(Desktop.Hides("AutoPrint"));
+
+				Desktop.DoubleClickTrayIcon();
+
+				Assert.True(Desktop.Shows("AutoPrint"));
 			}
 			finally
 			{

@@ -38,10 +38,10 @@ namespace AutoPrint.Tests
 			return Installation.WaitFor(() => Visible(name).Length == 0, 30);
 		}
 
-		public static void Click(string name, int x = 5, int y = 5, int repeat = 1)
+		public static void Click(string name, int x = 5, int y = 5)
 		{
 			Shows(name);
-			Output("xdotool", string.Format("mousemove --window {0} {1} {2} click --repeat {3} 1", Visible(name)[0], x, y, repeat));
+			Output("xdotool", string.Format("mousemove --window {0} {1} {2} click 1", Visible(name)[0], x, y));
 			Thread.Sleep(500);
 		}
 
@@ -72,6 +72,11 @@ namespace AutoPrint.Tests
 				ids[i] = icons[i].Groups[1].Value;
 			}
 			return ids;
+		}
+
+		public static void DoubleClickTrayIcon()
+		{
+			Output("xdotool", "mousemove --window " + TrayIcons()[0] + " 5 5 click --repeat 2 1");
 		}
 
 		public static void CloseClients()

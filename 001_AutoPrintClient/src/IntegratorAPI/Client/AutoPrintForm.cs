@@ -682,15 +682,16 @@ namespace Zennerel.AutoPrint.Client
         {
             try
             {
+                AutoPrintMethods apm = new AutoPrintMethods();
                 if(e.Exception.GetType() != typeof(System.Net.Sockets.SocketException))
-                    new AutoPrintMethods().LogEvent("AutoPrintClient", "Error", "An unhandled exception occurred in the Auto Print Client UI.", "Error: " + e.Exception.ToString());
+                    apm.LogEvent("AutoPrintClient", "Error", "An unhandled exception occurred in the Auto Print Client UI.", "Error: " + e.Exception.ToString());
             }
             catch{}
         }
 
         private void systray_icon_DoubleClick(object sender, EventArgs e)
         {
-            if(this.WindowState == FormWindowState.Minimized)
+            if(this.WindowState == FormWindowState.Minimized || !this.Visible)
             {
                 this.Visible = true;
                 this.WindowState = FormWindowState.Normal;
