@@ -319,7 +319,7 @@ namespace Zennerel.AutoPrint.Library
 							if (File.Exists(Path.Combine(path, "AutoPrintClient.exe.update")))
 							{
 								info = FileVersionInfo.GetVersionInfo(Path.Combine(path, "AutoPrintClient.exe.update"));
-								if (info.FileVersion.CompareTo(client_version) == 1)
+								if (new Version(info.FileVersion).CompareTo(new Version(client_version)) > 0)
 								{
 									lock (lock_updates)
 									{
@@ -537,6 +537,7 @@ namespace Zennerel.AutoPrint.Library
 						is_connected = false;
 					}
 					LogLocal(ex);
+					throw;
 				}
 
 				try
@@ -628,6 +629,7 @@ namespace Zennerel.AutoPrint.Library
 				}
 				catch
 				{
+					throw;
 				}
 			}
 		}
@@ -843,6 +845,10 @@ namespace Zennerel.AutoPrint.Library
 					return false;
 				}
 			}
+			catch (InactiveInstanceException)
+			{
+				throw;
+			}
 			catch (Exception)
 			{
 				return false;
@@ -874,6 +880,12 @@ namespace Zennerel.AutoPrint.Library
 							try
 							{
 								timeout = Convert.ToInt64(GetConfigurationValue("PrintTimeout"));
+							}
+							catch
+							{
+							}
+							try
+							{
 								copies = Convert.ToInt16(GetConfigurationValue("COPIES"));
 							}
 							catch
@@ -1010,7 +1022,7 @@ namespace Zennerel.AutoPrint.Library
 								{
 									lock (lock_docsnum)
 									{
-										string summary = string.Format(@"Print Summary:\r\nPrint Started: {0}\r\nDocuments Printed: {1}\r\nErrors Encountered: {2}", LastPrinted, docs_printed.ToString(), print_err);
+										string summary = string.Format("Print Summary:\r\nPrint Started: {0}\r\nDocuments Printed: {1}\r\nErrors Encountered: {2}", LastPrinted, docs_printed.ToString(), print_err);
 										LogEvent("ClientPrint", "Information", summary, summary);
 									}
 									lock (lock_printed)

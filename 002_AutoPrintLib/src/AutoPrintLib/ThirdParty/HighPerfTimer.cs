@@ -42,7 +42,7 @@ namespace Utils
 				long mElapsedCount = mStopCount - m_startCount;
 				m_elapsedTime_ms=(1000 * mElapsedCount) / m_freq;
 				m_elapsedTime_us=(1000000 * mElapsedCount) / m_freq;
-				m_elapsedTime_s=(float)(mElapsedCount / m_freq);
+				m_elapsedTime_s=(float)mElapsedCount / m_freq;
 
 				m_started=false;
 			}
