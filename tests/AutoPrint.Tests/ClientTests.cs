@@ -196,6 +196,29 @@ namespace AutoPrint.Tests
 		}
 
 		[Fact]
+		public void APrintNowThatFindsTheInstanceInactiveAsksForActivation()
+		{
+			installation.Reset("06:30 0 false 0\n");
+			installation.SetConfig("PRINTER", "PDF");
+			installation.StartService();
+			try
+			{
+				StartClient();
+				Assert.True(Desktop.Shows("06:30 AM"), "the window is loaded");
+				File.WriteAllText(Path.Combine(installation.Data, "instances.txt"), string.Empty);
+
+				Desktop.Click("Print Now");
+
+				Assert.True(Desktop.Shows("Activate AutoPrint"));
+				Assert.Equal(string.Empty, installation.Config("GUID"));
+			}
+			finally
+			{
+				Desktop.CloseClients();
+			}
+		}
+
+		[Fact]
 		public void AStartWithoutTheServiceSaysSoAndEnds()
 		{
 			installation.Reset("06:30 0 false 0\n");

@@ -824,7 +824,7 @@ namespace Zennerel.AutoPrint.Client
                         Invoke(my_delegate);
                     }
                     else
-                        this.ActivateInstance();
+                        Invoke(new MethodInvoker(this.ActivateInstance));
                 }
                 else
                     t_print_status.Start();
@@ -867,6 +867,7 @@ namespace Zennerel.AutoPrint.Client
                     {
                         MessageBox.Show("The AutoPrint Service is not running.  Please start the service and then try running the application again.");
                         Close();
+                        return;
                     }
                 }
             }
@@ -874,6 +875,7 @@ namespace Zennerel.AutoPrint.Client
             {
                 MessageBox.Show("The AutoPrint Service could not be contacted.  Please ensure the service is installed and running and then try running the application again.");
                 Close();
+                return;
             }
             finally
             {
@@ -958,8 +960,9 @@ namespace Zennerel.AutoPrint.Client
                 SetIcon(true);
                 return false;
             }
-            catch
+            catch(Exception ex)
             {
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return false;
             }
             return true;
@@ -1075,6 +1078,7 @@ namespace Zennerel.AutoPrint.Client
                 btnPrintNow.Enabled = true;
                 btnUpdate.Enabled = update_state;
             }
+            dlg.Dispose();
             activating_instance = false;
         }
 
