@@ -33,7 +33,13 @@ namespace Zennerel.AutoPrint.Updates
 
                 for (int i = 0;  i < existing_processes.Length;  i++)
                 {
-                    existing_processes[i].Kill();
+                    try // in case it has already exited or isn't owned by the user and thus can't be terminated
+                    {
+                        existing_processes[i].Kill();
+                    }
+                    catch
+                    {
+                    }
                 }
 
                 Process.LeaveDebugMode();
@@ -48,13 +54,13 @@ namespace Zennerel.AutoPrint.Updates
                         sc.Stop();
                     }
 
-                    sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
-
                     Process.EnterDebugMode();
 
                     existing_processes = Process.GetProcessesByName("AutoPrintService");
 
                     in_debug = true;
+
+                    sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
 
                     if (existing_processes.Length > 0  &&  !existing_processes[0].WaitForExit(10000))
                     {
@@ -176,6 +182,10 @@ namespace Zennerel.AutoPrint.Updates
 			{
 				using (FileStream f = new FileStream(filepath,FileMode.Open,FileAccess.ReadWrite,FileShare.None))
 				{}
+				return false;
+			}
+			catch (System.IO.FileNotFoundException)
+			{
 				return false;
 			}
 			catch (System.IO.IOException)
