@@ -166,7 +166,7 @@ namespace Zennerel.AutoPrint.Service
 					}
 				}
 
-				if(!exists)
+				if(exists)
 				{
 					//Add description
 					try
@@ -227,10 +227,10 @@ namespace Zennerel.AutoPrint.Service
 						}
 					}
 				}
-
-				base.Uninstall(savedState);
 			}
 			catch{}
+
+			base.Uninstall(savedState);
 		}
 
 		protected override void OnBeforeRollback(IDictionary savedState)
