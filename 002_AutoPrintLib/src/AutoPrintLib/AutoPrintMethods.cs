@@ -607,30 +607,23 @@ namespace Zennerel.AutoPrint.Library
 		{
 			lock (lock_config)
 			{
-				try
+				foreach (XmlNode node in config.SelectNodes("configuration/appSettings/add"))
 				{
-					foreach (XmlNode node in config.SelectNodes("configuration/appSettings/add"))
+					if (node.Attributes["key"].Value == key)
 					{
-						if (node.Attributes["key"].Value == key)
-						{
-							node.Attributes["value"].Value = key_value;
-							config.Save(Path.Combine(path, "AutoPrintClient.exe.config"));
-							return;
-						}
+						node.Attributes["value"].Value = key_value;
+						config.Save(Path.Combine(path, "AutoPrintClient.exe.config"));
+						return;
 					}
+				}
 
-					XmlNode newNode = config.CreateNode(XmlNodeType.Element, "add", string.Empty);
-					newNode.Attributes.Append(config.CreateAttribute("key"));
-					newNode.Attributes.Append(config.CreateAttribute("value"));
-					newNode.Attributes["key"].Value = key;
-					newNode.Attributes["value"].Value = key_value;
-					config.SelectSingleNode("configuration/appSettings").AppendChild(newNode);
-					config.Save(Path.Combine(path, "AutoPrintClient.exe.config"));
-				}
-				catch
-				{
-					throw;
-				}
+				XmlNode newNode = config.CreateNode(XmlNodeType.Element, "add", string.Empty);
+				newNode.Attributes.Append(config.CreateAttribute("key"));
+				newNode.Attributes.Append(config.CreateAttribute("value"));
+				newNode.Attributes["key"].Value = key;
+				newNode.Attributes["value"].Value = key_value;
+				config.SelectSingleNode("configuration/appSettings").AppendChild(newNode);
+				config.Save(Path.Combine(path, "AutoPrintClient.exe.config"));
 			}
 		}
 
@@ -781,7 +774,7 @@ namespace Zennerel.AutoPrint.Library
 						{
 							days++;
 						}
-						return now.Date.Add(start.TimeOfDay).AddDays((double)days).Subtract(now).TotalMilliseconds;
+						return now.Date.Add(start.TimeOfDay).AddDays(days).Subtract(now).TotalMilliseconds;
 					}
 
 					foreach (DataRow row in daily)
@@ -905,8 +898,8 @@ namespace Zennerel.AutoPrint.Library
 								printDoc.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
 								RectangleF area = PrintableArea(printDoc.DefaultPageSettings);
 								PaperSize paper = printDoc.DefaultPageSettings.PaperSize;
-								int top = (int)Math.Ceiling((double)area.Top);
-								int left = (int)Math.Ceiling((double)area.Left);
+								int top = (int)Math.Ceiling(area.Top);
+								int left = (int)Math.Ceiling(area.Left);
 								int bottom = (int)Math.Ceiling((double)paper.Height - (double)area.Bottom);
 								int right = (int)Math.Ceiling((double)paper.Width - (double)area.Right);
 								printDoc.DefaultPageSettings.Margins = new Margins(left, right, top, bottom);
@@ -940,9 +933,8 @@ namespace Zennerel.AutoPrint.Library
 											printed = false;
 										}
 
-										Encoding encoding = Encoding.GetEncoding("utf-8");
 										byte[] content = (byte[])response.ResponseData.Tables[0].Rows[i]["ImageContent"];
-										int maxCount = encoding.GetMaxByteCount(content.Length);
+										int maxCount = Encoding.GetEncoding("utf-8").GetMaxByteCount(content.Length);
 										if (content.Length < maxCount)
 										{
 											byte[] padded = new byte[maxCount];
@@ -1108,7 +1100,7 @@ namespace Zennerel.AutoPrint.Library
 					{
 						t_config.AutoReset = false;
 						string interval = GetConfigurationValue("ConfigurationUpdateInterval");
-						t_config.Interval = (double)(interval == string.Empty ? 3600000 : Convert.ToInt32(interval));
+						t_config.Interval = interval == string.Empty ? 3600000 : Convert.ToInt32(interval);
 						t_config.Start();
 						t_print.AutoReset = false;
 						SetAndStartPrintTimer();
@@ -1189,7 +1181,7 @@ namespace Zennerel.AutoPrint.Library
 						{
 							if (prn_interval == 0 && next_print.Minute % 10 > 0)
 							{
-								next_print = next_print.AddMinutes((double)(10 - next_print.Minute % 10));
+								next_print = next_print.AddMinutes(10 - next_print.Minute % 10);
 							}
 						}
 					}
