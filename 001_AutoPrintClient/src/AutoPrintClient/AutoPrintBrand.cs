@@ -17,9 +17,9 @@ namespace Zennerel.AutoPrint.Client
 
         static AutoPrintBrand()
         {
-            String String = ConfigurationManager.AppSettings["AutoPrintBrand"] != null ? ConfigurationManager.AppSettings["AutoPrintBrand"].ToUpper().Trim() : "";
+            String brandSetting = ConfigurationManager.AppSettings["AutoPrintBrand"] != null ? ConfigurationManager.AppSettings["AutoPrintBrand"].ToUpper().Trim() : "";
 
-            switch (String)
+            switch (brandSetting)
             {
                 case "EEVTEBEX":
 

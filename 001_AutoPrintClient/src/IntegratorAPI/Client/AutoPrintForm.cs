@@ -102,9 +102,7 @@ namespace Zennerel.AutoPrint.Client
         {
             InitializeComponent();
 
-			AutoPrintBrandEnum enumval = AutoPrintBrand.Brand;
-
-			if (enumval == AutoPrintBrandEnum.eEvteBex)
+			if (AutoPrintBrand.Brand == AutoPrintBrandEnum.eEvteBex)
 			{
 				try
 				{
@@ -658,12 +656,12 @@ namespace Zennerel.AutoPrint.Client
             if(dup_processes.Length > 1)
             {
                 IntPtr hwCurr = GetTopWindow(IntPtr.Zero);
-                System.Text.StringBuilder ClassName = new System.Text.StringBuilder(100);
+                System.Text.StringBuilder WindowText = new System.Text.StringBuilder(100);
                 while (hwCurr != IntPtr.Zero)
                 {
-                    if (GetWindowText(hwCurr, ClassName, 100) > 0)
+                    if (GetWindowText(hwCurr, WindowText, 100) > 0)
                     {
-                        string wndName = ClassName.ToString();
+                        string wndName = WindowText.ToString();
                         if (wndName == "AutoPrint")
                         {
                             ShowWindowAsync(hwCurr, SW_SHOWNORMAL);
@@ -799,8 +797,6 @@ namespace Zennerel.AutoPrint.Client
 
         private void t_print_status_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            MethodInvoker my_delegate = null;
-            
             AutoPrintMethods apm = new AutoPrintMethods();
             try
             {
@@ -808,19 +804,16 @@ namespace Zennerel.AutoPrint.Client
                 {
                     if (apm.IsActive)
                     {
-                        if (my_delegate == null)
-                        {
-                            my_delegate =
-                                delegate()
-                                {
-                                    btnPrintNow.Enabled = true;
-                                    this.UpdateButtonAppearance(btnPrintNow, true);
-                                    btnUpdate.Enabled = update_state;
-                                    this.UpdateButtonAppearance(btnUpdate, update_state);
-                                    lblLastPrinted.Text = apm.LastPrinted;
-                                    lblNextPrintTime.Text = apm.NextPrintTime;
-                                };
-                        }
+                        MethodInvoker my_delegate =
+                            delegate()
+                            {
+                                btnPrintNow.Enabled = true;
+                                this.UpdateButtonAppearance(btnPrintNow, true);
+                                btnUpdate.Enabled = update_state;
+                                this.UpdateButtonAppearance(btnUpdate, update_state);
+                                lblLastPrinted.Text = apm.LastPrinted;
+                                lblNextPrintTime.Text = apm.NextPrintTime;
+                            };
                         Invoke(my_delegate);
                     }
                     else
@@ -889,12 +882,12 @@ namespace Zennerel.AutoPrint.Client
             if (dup_processes.Length > 1)
             {
                 IntPtr hwCurr = GetTopWindow(IntPtr.Zero);
-                System.Text.StringBuilder ClassName = new System.Text.StringBuilder(100);
+                System.Text.StringBuilder WindowText = new System.Text.StringBuilder(100);
                 while (hwCurr != IntPtr.Zero)
                 {
-                    if (GetWindowText(hwCurr, ClassName, 100) > 0)
+                    if (GetWindowText(hwCurr, WindowText, 100) > 0)
                     {
-                        string wndName = ClassName.ToString();
+                        string wndName = WindowText.ToString();
                         if (wndName == "AutoPrint")
                         {
                             if (IsIconic(hwCurr))
