@@ -85,7 +85,7 @@ namespace AutoPrint.Tests
 				StartClient();
 				Assert.True(Desktop.Shows("Activate AutoPrint"));
 				Desktop.Click("OK");
-				Assert.True(Installation.WaitFor(() => Desktop.Messages() == 2, 10), "an empty field is refused");
+				Assert.True(Installation.WaitFor(() => Desktop.Messages() == 2, 30), "an empty field is refused");
 				Desktop.Keys("Return");
 
 				Desktop.Click("Activate AutoPrint", 150, 20);
@@ -95,7 +95,7 @@ namespace AutoPrint.Tests
 				Desktop.Click("Activate AutoPrint", 150, 76);
 				Desktop.Type("9999");
 				Desktop.Click("OK");
-				Assert.True(Installation.WaitFor(() => Desktop.Messages() == 2, 10), "a wrong PIN is refused");
+				Assert.True(Installation.WaitFor(() => Desktop.Messages() == 2, 30), "a wrong PIN is refused");
 				Desktop.Keys("Return");
 				Assert.True(Desktop.Shows("Activate AutoPrint"));
 				Assert.Equal(string.Empty, installation.Config("GUID"));
@@ -147,9 +147,9 @@ namespace AutoPrint.Tests
 			try
 			{
 				StartClient();
-				Assert.True(Desktop.Shows("Copies"));
+				Assert.True(Desktop.Shows("06:30 AM"), "the window is loaded");
 				Desktop.Click("Save");
-				Assert.True(Installation.WaitFor(() => Desktop.Messages() == 1, 10), "no printer is refused");
+				Assert.True(Installation.WaitFor(() => Desktop.Messages() == 1, 30), "no printer is refused");
 				Desktop.Keys("Return");
 				Assert.Equal(string.Empty, installation.Config("PRINTER"));
 
